@@ -131,7 +131,7 @@ namespace GalriDex
                 if (dllPath == "")
                 {
                     dllPath = Assembly.GetExecutingAssembly().CodeBase;
-                    dllPath = dllPath.Substring(8, dllPath.Length - 8);
+                    dllPath = new Uri(dllPath).LocalPath.Replace("\\", "/");
                     dllName = Path.GetFileName(dllPath);
                     dllName = dllName.Split('.')[0];
                     dllVer = FileVersionInfo.GetVersionInfo(dllPath).FileVersion;

@@ -36,7 +36,7 @@ namespace GalriDex.Api
 
     public class AteInfo : PelvivioBase
     {
-        private static string cfgStr = "http://203.0.113.20:1001";
+        public static string cfgStr = "http://203.0.113.20:1001";
         public bool ate_ReportWarn(string Factory, string EquipNumber, string PartNumber, string SoftWareName, string SoftWareVer, string WarnType1, string WarnType2, string WarnType3,string WarnId,string WarnGrade, string Describ,string State,string OperatorId,string Uuid, out ApiPostModels responseData)
         {
             bool bSucc = false;
