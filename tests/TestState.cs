@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using GalriDex;
 using Xunit;
@@ -15,8 +14,6 @@ namespace GalriDex.Tests
         public static void Reset()
         {
             m_EquipNumber = "";
-            m_LicType = "";
-            m_EquipId = "";
             IsUploadDllVer = false;
             IsUploadExeVer = false;
         }
